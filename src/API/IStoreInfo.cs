@@ -1,0 +1,6 @@
+namespace EvneNor.Bridge.API
+{
+  public interface IStoreInfo
+  {
+  }
+}

@@ -1,0 +1,11 @@
+namespace EvneNor.Bridge.API
+{
+  public interface ISubscriptionEventHandler
+  {
+    void OnWillSend();
+    void OnWasSent();
+    void OnSendFailed(string error);
+    void OnSendCancelled();
+    void OnWasReset();
+  }
+}

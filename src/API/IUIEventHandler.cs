@@ -1,0 +1,8 @@
+namespace EvneNor.Bridge.API
+{
+  public interface IUIEventHandler
+  {
+    void OnDismiss();
+    void OnButtonPressed(string id);
+  }
+}

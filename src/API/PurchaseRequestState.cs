@@ -1,0 +1,9 @@
+namespace EvneNor.Bridge.API
+{
+  public enum PurchaseRequestState
+  {
+    Succeeded,
+    Failed,
+    Cancelled
+  }
+}
