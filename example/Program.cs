@@ -99,14 +99,14 @@ namespace EvneNor.Bridge.Example
     [DllImport("EvneNorNative")] static extern void EvneNorStub_PressButton(string id);
     [DllImport("EvneNorNative")] static extern void EvneNorStub_Dismiss();
 
-    static IClient s_Client;
+    static IClient m_Client;
 
     static void Frame()
     {
       Console.WriteLine("frame");
-      s_Client.BeginScene();
-      s_Client.Update();
-      s_Client.EndScene();
+      m_Client.BeginScene();
+      m_Client.Update();
+      m_Client.EndScene();
     }
 
     static void Main()
@@ -114,50 +114,50 @@ namespace EvneNor.Bridge.Example
       IEvneNorBridge bridge = EvneNorBridge.Instance;
       bridge.Control = "main window";
       Console.WriteLine("Control: " + bridge.Control);
-      s_Client = bridge.Client;
+      m_Client = bridge.Client;
       Game game = new Game("game");
       string assets = Path.Combine(AppContext.BaseDirectory, "assets");
       string data = Path.GetTempPath();
 
       Console.WriteLine("Initialize with an empty game id");
-      Console.WriteLine(s_Client.Initialize(game, "", data, data, assets) ? "initialized" : "refused");
+      Console.WriteLine(m_Client.Initialize(game, "", data, data, assets) ? "initialized" : "refused");
       Console.WriteLine("Initialize with game id example-game");
-      Console.WriteLine(s_Client.Initialize(game, "example-game", "en", data, data, assets) ? "initialized" : "refused");
+      Console.WriteLine(m_Client.Initialize(game, "example-game", "en", data, data, assets) ? "initialized" : "refused");
       Frame();
-      s_Client.Pause();
+      m_Client.Pause();
       Console.WriteLine("paused");
       Frame();
-      s_Client.Resume();
+      m_Client.Resume();
       Console.WriteLine("resumed");
-      Console.WriteLine("Rating: " + (s_Client.Rating != null) + ", Reporting: " + (s_Client.Reporting != null) + ", StoreInfo: " + (s_Client.StoreInfo != null));
+      Console.WriteLine("Rating: " + (m_Client.Rating != null) + ", Reporting: " + (m_Client.Reporting != null) + ", StoreInfo: " + (m_Client.StoreInfo != null));
 
       Console.WriteLine("Dashboard");
-      IUI dashboard = s_Client.CreateDashboard();
+      IUI dashboard = m_Client.CreateDashboard();
       dashboard.Show(new Game("dashboard"));
       Frame();
       EvneNorStub_PressButton("play");
       EvneNorStub_Dismiss();
       Frame();
       Console.WriteLine("More Games");
-      IUI moreGames = s_Client.CreateMoreGames();
+      IUI moreGames = m_Client.CreateMoreGames();
       moreGames.Show(new Game("more games"));
       Frame();
       EvneNorStub_Dismiss();
 
       Console.WriteLine("Newsletter and Tell a Friend");
-      s_Client.Newsletter.Send("player@example.com", new Game("newsletter player@example.com"));
-      s_Client.Newsletter.Send("player.example.com", new Game("newsletter player.example.com"));
-      s_Client.Newsletter.Send("", new Game("newsletter (empty)"));
-      s_Client.TellAFriend.Send("friend@example.com", new Game("tell a friend"));
-      s_Client.Newsletter.Reset(new Game("newsletter reset"));
+      m_Client.Newsletter.Send("player@example.com", new Game("newsletter player@example.com"));
+      m_Client.Newsletter.Send("player.example.com", new Game("newsletter player.example.com"));
+      m_Client.Newsletter.Send("", new Game("newsletter (empty)"));
+      m_Client.TellAFriend.Send("friend@example.com", new Game("tell a friend"));
+      m_Client.Newsletter.Reset(new Game("newsletter reset"));
       Frame();
 
       Console.WriteLine("Store");
       Game store = new Game("store");
-      s_Client.Store.RequestProductDetails("coins", store);
-      s_Client.Store.RequestProductDetails("gems", store);
-      s_Client.Store.Purchase("coins", store);
-      s_Client.Store.RestoreProducts(store);
+      m_Client.Store.RequestProductDetails("coins", store);
+      m_Client.Store.RequestProductDetails("gems", store);
+      m_Client.Store.Purchase("coins", store);
+      m_Client.Store.RestoreProducts(store);
       Frame();
 
       bridge.Dispose();

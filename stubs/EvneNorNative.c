@@ -72,7 +72,7 @@ static int s_ProductCount;
 static Reply *s_Replies, **s_LastReply = &s_Replies;
 static intptr_t s_LastHandler, s_LastRequest;
 static UI s_Dashboard = { { 0.2f, 0.4f, 0.8f, 1.0f }, NULL }, s_MoreGames = { { 0.9f, 0.5f, 0.1f, 1.0f }, NULL };
-static UI *s_Shown, *s_ShownLast;
+static UI *s_Shown;
 static char s_Newsletter, s_TellAFriend, s_Rating, s_Reporting, s_Store, s_StoreInfo;
 
 static char *Copy(const char *text)
@@ -156,7 +156,7 @@ void FinalizeClient(void)
     s_Replies = next;
   }
   s_LastReply = &s_Replies;
-  s_Shown = s_ShownLast = NULL;
+  s_Shown = NULL;
   s_Initialized = s_Paused = 0;
 }
 
@@ -290,7 +290,7 @@ void *CreateEventHandler(void)
 void UI_Show(UI *ui, void *handler)
 {
   ui->handler = handler;
-  s_Shown = s_ShownLast = ui;
+  s_Shown = ui;
 }
 
 void Subscription_Send(void *subscription, const char *address, void *handler)
@@ -336,14 +336,14 @@ const char *ProductDetails_GetPrice(Product *details) { return details->price; }
 /* For tests and the example only: the player's taps and the billing state. */
 void EvneNorStub_PressButton(const char *id)
 {
-  if (s_ShownLast)
-    s_Host.UI_OnButtonPress(s_ShownLast->handler, id);
+  if (s_Shown)
+    s_Host.UI_OnButtonPress(s_Shown->handler, id);
 }
 
 void EvneNorStub_Dismiss(void)
 {
-  UI *ui = s_ShownLast;
-  s_Shown = s_ShownLast = NULL;
+  UI *ui = s_Shown;
+  s_Shown = NULL;
   if (ui)
     s_Host.UI_OnDismiss(ui->handler);
 }

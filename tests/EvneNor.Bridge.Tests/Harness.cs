@@ -53,7 +53,7 @@ namespace EvneNor.Bridge.Tests
   /// </summary>
   public class Recorder : IUnityRenderer, IUIEventHandler, ISubscriptionEventHandler, IStoreEventHandler
   {
-    static int s_Images;
+    static int m_Images;
 
     public List<string> Calls = new List<string>();
     public List<RequestId> RequestIds = new List<RequestId>();
@@ -76,7 +76,7 @@ namespace EvneNor.Bridge.Tests
     public IntPtr CreateImage(int width, int height, int format, IntPtr data, int size)
     {
       Calls.Add("CreateImage");
-      Image = new IntPtr(++s_Images);
+      Image = new IntPtr(++m_Images);
       return Image;
     }
 

@@ -1,4 +1,5 @@
 using EvneNor.Bridge.API;
+using System;
 using Xunit;
 
 namespace EvneNor.Bridge.Tests
@@ -19,6 +20,7 @@ namespace EvneNor.Bridge.Tests
     {
       RequestId unpaid = m_Client.Store.Purchase("gold", m_Recorder);
       RequestId unknown = m_Client.Store.Purchase("silver", m_Recorder);
+      GC.Collect();
       m_Client.Update();
       Harness.EvneNorStub_SetPaid("gold");
       RequestId paid = m_Client.Store.Purchase("gold", m_Recorder);

@@ -1,4 +1,5 @@
 using EvneNor.Bridge.API;
+using System;
 using Xunit;
 
 namespace EvneNor.Bridge.Tests
@@ -16,6 +17,8 @@ namespace EvneNor.Bridge.Tests
       IClient client = Harness.Start(recorder);
       client.Newsletter.Send(address, recorder);
       Assert.Empty(recorder.Calls);
+      // The cache holds native handlers weakly: the subscription must keep them.
+      GC.Collect();
       client.Update();
       Assert.Equal(new[] { "OnWillSend", outcome }, recorder.Calls);
     }
