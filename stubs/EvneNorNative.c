@@ -128,6 +128,26 @@ static void ReadCatalogue(const char *assetsDir)
   fclose(file);
 }
 
+static void Deliver(Reply *reply);
+
+/* Takes the queued replies off the queue, delivers them when asked, and frees them. Replies
+   queued while these are delivered wait for the next Update. */
+static void TakeReplies(int deliver)
+{
+  Reply *reply = s_Replies;
+  s_Replies = NULL;
+  s_LastReply = &s_Replies;
+  while (reply)
+  {
+    Reply *next = reply->next;
+    if (deliver)
+      Deliver(reply);
+    free(reply->text);
+    free(reply);
+    reply = next;
+  }
+}
+
 void SetDelegates(VTable vtable)
 {
   s_Host = vtable;
@@ -148,14 +168,7 @@ void FinalizeClient(void)
   free(s_Products);
   s_Products = NULL;
   s_ProductCount = 0;
-  while (s_Replies)
-  {
-    Reply *next = s_Replies->next;
-    free(s_Replies->text);
-    free(s_Replies);
-    s_Replies = next;
-  }
-  s_LastReply = &s_Replies;
+  TakeReplies(0);
   s_Shown = NULL;
   s_Initialized = s_Paused = 0;
 }
@@ -257,18 +270,7 @@ void Update(void)
 {
   if (!s_Initialized || s_Paused)
     return;
-  /* Replies queued while these are delivered wait for the next Update. */
-  Reply *reply = s_Replies;
-  s_Replies = NULL;
-  s_LastReply = &s_Replies;
-  while (reply)
-  {
-    Reply *next = reply->next;
-    Deliver(reply);
-    free(reply->text);
-    free(reply);
-    reply = next;
-  }
+  TakeReplies(1);
   if (s_Shown)
     Draw(s_Shown);
 }
