@@ -204,81 +204,81 @@ namespace EvneNor.Bridge.Wrapper
 
     public static IntPtr Display_CreateImage_Hook(int width, int height, int format, IntPtr data, int size)
     {
-        return ToPtr(m_Renderer.CreateImage(width, height, format, ToIntPtr(data), size));
+        return m_Renderer.CreateImage(width, height, format, data, size);
     }
 
     public static bool Display_UpdateImage_Hook(IntPtr image, Rect rect, IntPtr data, int size)
     {
-        return m_Renderer.UpdateImage(ToIntPtr(image), CastSameType<API.Internal.Rect, API.Internal.Rect>(rect), ToIntPtr(data), size);
+        return m_Renderer.UpdateImage(image, rect, data, size);
     }
 
     public static void Display_DestroyImage_Hook(IntPtr image)
     {
-        m_Renderer.DestroyImage(ToIntPtr(image));
+        m_Renderer.DestroyImage(image);
     }
 
     public static void Display_DrawImage_Hook(IntPtr image, Matrix4 matrix, Rect rect, Color color)
     {
-        m_Renderer.DrawImage(ToIntPtr(image), CastSameType<API.Internal.Matrix4, API.Internal.Matrix4>(matrix), CastSameType<API.Internal.Rect, API.Internal.Rect>(rect), CastSameType<API.Internal.Color, API.Internal.Color>(color));
+        m_Renderer.DrawImage(image, matrix, rect, color);
     }
 
     public static void Display_DrawPrimitive_Hook(IntPtr image, Matrix4 matrix, IntPtr vertices, IntPtr texCoords, IntPtr colors, int vertexCount)
     {
-        m_Renderer.DrawPrimitive(ToIntPtr(image), CastSameType<API.Internal.Matrix4, API.Internal.Matrix4>(matrix), ToIntPtr(vertices), ToIntPtr(texCoords), ToIntPtr(colors), vertexCount);
+        m_Renderer.DrawPrimitive(image, matrix, vertices, texCoords, colors, vertexCount);
     }
 
     public static void Display_DrawPrimitiveIndexed_Hook(IntPtr image, Matrix4 matrix, IntPtr vertices, IntPtr texCoords, IntPtr colors, int vertexCount, IntPtr indices, int indexCount)
     {
-        m_Renderer.DrawPrimitiveIndexed(ToIntPtr(image), CastSameType<API.Internal.Matrix4, API.Internal.Matrix4>(matrix), ToIntPtr(vertices), ToIntPtr(texCoords), ToIntPtr(colors), vertexCount, ToIntPtr(indices), indexCount);
+        m_Renderer.DrawPrimitiveIndexed(image, matrix, vertices, texCoords, colors, vertexCount, indices, indexCount);
     }
 
     public static void UI_OnDismiss_Hook(IntPtr handler)
     {
         // FromNativeHandle returns null for an unknown or collected handler, so the Handler access
         // that follows would throw.
-        NativeEventHandler<API.IUIEventHandler> nativeHandler = NativeEventHandler<API.IUIEventHandler>.FromNativeHandle(ToIntPtr(handler));
+        NativeEventHandler<IUIEventHandler> nativeHandler = NativeEventHandler<IUIEventHandler>.FromNativeHandle(handler);
         nativeHandler.Handler.OnDismiss();
     }
 
     public static void UI_OnButtonPress_Hook(IntPtr handler, string id)
     {
-        NativeEventHandler<API.IUIEventHandler> nativeHandler = NativeEventHandler<API.IUIEventHandler>.FromNativeHandle(ToIntPtr(handler));
+        NativeEventHandler<IUIEventHandler> nativeHandler = NativeEventHandler<IUIEventHandler>.FromNativeHandle(handler);
         nativeHandler.Handler.OnButtonPressed(id);
     }
 
     public static void Subscription_OnWillSend_Hook(IntPtr handler)
     {
-      NativeEventHandler<ISubscriptionEventHandler> nativeHandler = NativeEventHandler<ISubscriptionEventHandler>.FromNativeHandle(ToIntPtr(handler));
+      NativeEventHandler<ISubscriptionEventHandler> nativeHandler = NativeEventHandler<ISubscriptionEventHandler>.FromNativeHandle(handler);
       nativeHandler.Handler.OnWillSend();
     }
 
     public static void Subscription_OnWasSent_Hook(IntPtr handler)
     {
-      NativeEventHandler<ISubscriptionEventHandler> nativeHandler = NativeEventHandler<ISubscriptionEventHandler>.FromNativeHandle(ToIntPtr(handler));
+      NativeEventHandler<ISubscriptionEventHandler> nativeHandler = NativeEventHandler<ISubscriptionEventHandler>.FromNativeHandle(handler);
       nativeHandler.Handler.OnWasSent();
     }
 
     public static void Subscription_OnSendFailed_Hook(IntPtr handler, string error)
     {
-      NativeEventHandler<ISubscriptionEventHandler> nativeHandler = NativeEventHandler<ISubscriptionEventHandler>.FromNativeHandle(ToIntPtr(handler));
+      NativeEventHandler<ISubscriptionEventHandler> nativeHandler = NativeEventHandler<ISubscriptionEventHandler>.FromNativeHandle(handler);
       nativeHandler.Handler.OnSendFailed(error);
     }
 
     public static void Subscription_OnSendCancelled_Hook(IntPtr handler)
     {
-      NativeEventHandler<ISubscriptionEventHandler> nativeHandler = NativeEventHandler<ISubscriptionEventHandler>.FromNativeHandle(ToIntPtr(handler));
+      NativeEventHandler<ISubscriptionEventHandler> nativeHandler = NativeEventHandler<ISubscriptionEventHandler>.FromNativeHandle(handler);
       nativeHandler.Handler.OnSendCancelled();
     }
 
     public static void Subscription_OnWasReset_Hook(IntPtr handler)
     {
-      NativeEventHandler<ISubscriptionEventHandler> nativeHandler = NativeEventHandler<ISubscriptionEventHandler>.FromNativeHandle(ToIntPtr(handler));
+      NativeEventHandler<ISubscriptionEventHandler> nativeHandler = NativeEventHandler<ISubscriptionEventHandler>.FromNativeHandle(handler);
       nativeHandler.Handler.OnWasReset();
     }
 
     public static void Store_OnPurchaseFinished_Hook(IntPtr handler, IntPtr requestId, string productId, int type, string extraMessage)
     {
-      NativeEventHandler<IStoreEventHandler> nativeHandler = NativeEventHandler<IStoreEventHandler>.FromNativeHandle(ToIntPtr(handler));
+      NativeEventHandler<IStoreEventHandler> nativeHandler = NativeEventHandler<IStoreEventHandler>.FromNativeHandle(handler);
       // The raw pointer value is reinterpreted as a RequestId; the int type is cast straight to
       // the enum with no range check.
       nativeHandler.Handler.OnPurchaseFinished(Utilities.ConvertValue<RequestId, IntPtr>(requestId), productId, (PurchaseRequestState)type, extraMessage);
@@ -286,7 +286,7 @@ namespace EvneNor.Bridge.Wrapper
 
     public static bool Store_OnRestoreProduct_Hook(IntPtr handler, IntPtr requestId, string productId, int hasNext, string extraMessage)
     {
-      NativeEventHandler<IStoreEventHandler> nativeHandler = NativeEventHandler<IStoreEventHandler>.FromNativeHandle(ToIntPtr(handler));
+      NativeEventHandler<IStoreEventHandler> nativeHandler = NativeEventHandler<IStoreEventHandler>.FromNativeHandle(handler);
       // Native code passes hasNext as an int; any non-zero value means more products follow.
       return nativeHandler.Handler.OnRestoreProduct(Utilities.ConvertValue<RequestId, IntPtr>(requestId), productId, hasNext != 0, extraMessage);
     }
@@ -296,9 +296,9 @@ namespace EvneNor.Bridge.Wrapper
       IProductDetails productDetails = null;
       // With no native details, null details reach the handler.
       if (!IsNull(details))
-        productDetails = new ProductDetails(ToIntPtr(details));
+        productDetails = new ProductDetails(details);
 
-      NativeEventHandler<IStoreEventHandler> nativeHandler = NativeEventHandler<IStoreEventHandler>.FromNativeHandle(ToIntPtr(handler));
+      NativeEventHandler<IStoreEventHandler> nativeHandler = NativeEventHandler<IStoreEventHandler>.FromNativeHandle(handler);
       return nativeHandler.Handler.OnProductDetails(Utilities.ConvertValue<RequestId, IntPtr>(requestId), productId, productDetails, hasNext != 0, extraMessage);
     }
 
@@ -314,24 +314,6 @@ namespace EvneNor.Bridge.Wrapper
     static bool IsNull(IntPtr ptr)
     {
         return ptr == IntPtr.Zero;
-    }
-
-    /// <summary>
-    /// Identity conversion; U is not used and exists only to name the intended type.
-    /// </summary>
-    static T CastSameType<T, U>(T value) where T : struct where U : struct
-    {
-        return value;
-    }
-
-    static IntPtr ToPtr(IntPtr ptr)
-    {
-        return ptr;
-    }
-
-    static IntPtr ToIntPtr(IntPtr ptr)
-    {
-        return ptr;
     }
 
     public VTable GetVTable()
