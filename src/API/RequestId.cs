@@ -22,7 +22,7 @@ namespace EvneNor.Bridge.API
         return false;
 
       RequestId other = (RequestId)obj;
-      return (IntPtr)Handle == other.Handle;
+      return Handle == other.Handle;
     }
 
     public override int GetHashCode()
@@ -32,12 +32,12 @@ namespace EvneNor.Bridge.API
 
     public static bool operator !=(RequestId value1, RequestId value2)
     {
-      return (IntPtr)value1.Handle != value2.Handle;
+      return value1.Handle != value2.Handle;
     }
 
     public static bool operator ==(RequestId value1, RequestId value2)
     {
-      return (IntPtr)value1.Handle == value2.Handle;
+      return value1.Handle == value2.Handle;
     }
   }
 }
