@@ -346,21 +346,20 @@ namespace EvneNor.Bridge.Wrapper
       };
     }
 
-    private IntPtr Pin(Delegate ptr)
+    private IntPtr Pin(Delegate function)
     {
       // A normal handle keeps the delegate alive, because native code holds only the function
       // pointer; a collected delegate would leave that pointer dangling.
-      GCHandle pinnedPtr = GCHandle.Alloc(ptr);
-      m_PinnedFunctions.Add(pinnedPtr);
+      GCHandle pinnedFunction = GCHandle.Alloc(function);
+      m_PinnedFunctions.Add(pinnedFunction);
       // The pointer is valid only while the delegate is alive, meaning until Unpin runs.
-      IntPtr address = Marshal.GetFunctionPointerForDelegate(ptr);
-      return address;
+      return Marshal.GetFunctionPointerForDelegate(function);
     }
 
     private void Unpin()
     {
-      foreach (GCHandle pinnedPtr in m_PinnedFunctions)
-        pinnedPtr.Free();
+      foreach (GCHandle pinnedFunction in m_PinnedFunctions)
+        pinnedFunction.Free();
       m_PinnedFunctions.Clear();
     }
 
